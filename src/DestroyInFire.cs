@@ -49,23 +49,21 @@ internal static class DestroyInFire
 
 	[HarmonyPrefix]
 	[HarmonyPatch(typeof(Fireplace), nameof(Fireplace.Interact))]
-	private static void Fireplace_Interact(Fireplace __instance, Humanoid user, bool hold, bool alt, ref bool __runOriginal)
+	private static bool Fireplace_Interact(Fireplace __instance, Humanoid user, bool hold, bool alt)
 	{
 		// Any check that fails, or a plain interact, leaves normal fuel handling untouched.
 		if (!IsDestroyInFireEnabled || !IsAllowedRule || !__instance.IsBurning() || !alt)
-			return;
+			return true;
 
-		if (alt)
-			// don't open fuel tab when using feature
-			__runOriginal = false;
-
+		// don't open fuel tab when using feature: from here on the original is skipped
 		if (hold)
 			// ignore when interacting with hold, but handle for alt, to not mess up normal mechanics
-			return;
+			return false;
 
 		// The inventory comes from the component added in InitPrefabs, so a fire that was never
 		// set up logs a warning here.
 		if (!VirtualInventory.TryRequestOpenFrom(__instance.gameObject))
 			Logging<Plugin>.Warning("Unable to request open: " + __instance.name + " is the VirtualInventory missing?");
+		return false;
 	}
 }

@@ -87,6 +87,7 @@ internal class DestroyInFireInventory : VirtualInventory
 		// add a bit of fuel time for feedback when fuel all gets used up yet fire is still burning super low
 		// this lets the player know when the fire is about to go out since it would be too hard to tell otherwise
 		Fire.AddFuel(float.Epsilon);
+		DisplayFlameFX();
 
 		Inventory.RemoveAll();
 	}

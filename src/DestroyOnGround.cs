@@ -167,15 +167,21 @@ public static class DestroyOnGround
     }
     
     [HarmonyPrefix, HarmonyPatch(typeof(ItemDrop), nameof(ItemDrop.Interact))]
-    private static void ItemDrop_Interact(ItemDrop __instance, Humanoid character, bool alt, bool repeat, ref bool __runOriginal, ref bool __result) => 
-        Interact(__instance, character, alt, repeat, ref __runOriginal, ref __result);
+    private static bool ItemDrop_Interact(ItemDrop __instance, Humanoid character, bool alt, bool repeat, ref bool __result)
+    {
+        bool runOriginal = true;
+        Interact(__instance, character, alt, repeat, ref runOriginal, ref __result);
+        return runOriginal;
+    }
     
     [HarmonyPrefix, HarmonyPatch(typeof(Fish), nameof(Fish.Interact))]
-    private static void Fish_Interact(Fish __instance, Humanoid character, bool alt, bool repeat, ref bool __runOriginal, ref bool __result)
+    private static bool Fish_Interact(Fish __instance, Humanoid character, bool alt, bool repeat, ref bool __result)
     {
+        bool runOriginal = true;
         // Fish only take this path once out of water and when they carry an item drop.
         if (__instance.IsOutOfWater() && __instance.m_itemDrop)
-            Interact(__instance.m_itemDrop, character, alt, repeat, ref __runOriginal, ref __result);
+            Interact(__instance.m_itemDrop, character, alt, repeat, ref runOriginal, ref __result);
+        return runOriginal;
     }
 
     /// <summary>

@@ -49,29 +49,28 @@ internal static class IncineratorPatch
 
 	[HarmonyPrefix]
 	[HarmonyPatch(typeof(Incinerator), nameof(Incinerator.OnIncinerate))]
-	private static void Incinerator_OnIncinerate(Incinerator __instance, Humanoid user, ref bool __result, ref bool __runOriginal)
+	private static bool Incinerator_OnIncinerate(Incinerator __instance, Humanoid user, ref bool __result)
 	{
 		// An empty list lets vanilla run with no extra cost.
 		if (Configs.ItemsRequiredPerUse.Value.ToDictionary() is not { Count: > 0 } required)
 		{
 			Logging<Plugin>.Info("No required item per use defined in configs");
-			return;
+			return true;
 		}
 
-		// item:amount
-		__runOriginal = false;
+		// item:amount; returning false skips the original
 		foreach (var pair in required)
 		{
 			if (!GlobalStatic.TryGetPrefab<ItemDrop>(pair.Key, out var item))
 			{
 				Logging<Plugin>.Error("Prefab not found for " + pair.Key);
-				return;
+				return false;
 			}
 
 			if (!int.TryParse(pair.Value, out var requiredAmount) || requiredAmount <= 0)
 			{
 				Logging<Plugin>.Error($"Invalid amount: {pair.Key} {requiredAmount}, must be > 0");
-				return;
+				return false;
 			}
 
 			var playerAmount = __instance.m_container.GetInventory().CountItems(item.GetName());
@@ -85,12 +84,12 @@ internal static class IncineratorPatch
 				// Returning true marks the interact as handled, so only the missing-item message
 				// is shown.
 				__result = true;
-				return;
+				return false;
 			}
 		}
 
 		Logging<Plugin>.Info("Correct amount of the required items are available");
-		__runOriginal = true;
+		return true;
 	}
 
 	/// <summary>
@@ -131,7 +130,7 @@ internal static class IncineratorPatch
 		return new CodeMatcher(codes)
 			.MatchStartForward(
 				// Replace: inventory.RemoveAll();
-				new(OpCodes.Callvirt, AccessTools.Method(typeof(Inventory), nameof(Inventory.RemoveAll)))
+				new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(Inventory), nameof(Inventory.RemoveAll)))
 			)
 			.ThrowIfInvalid("Unable to match IL")
 			.InsertAndAdvance( // match is at the instance we are calling RemoveAll from, which we don't need
@@ -150,7 +149,7 @@ internal static class IncineratorPatch
 
 		var slotsNeeded = 0;
 		foreach (var item in tally.Keys)
-			slotsNeeded += Mathf.CeilToInt((float)item.m_itemData.m_stack / item.m_itemData.m_shared.m_maxStackSize);
+			slotsNeeded += Mathf.CeilToInt((float)tally[item] / item.m_itemData.m_shared.m_maxStackSize);
 
 		// there is a possibility that the auto-spawn item will be lost
 		if (slotsNeeded > emptySlots)

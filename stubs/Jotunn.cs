@@ -1,0 +1,31 @@
+// Stand-in for Jotunn, the modding library: its GUID and the network compatibility attribute.
+using System;
+
+namespace Jotunn
+{
+	public class Main
+	{
+		public const string ModGuid = "com.jotunn.jotunn";
+	}
+}
+
+namespace Jotunn.Utils
+{
+	public enum CompatibilityLevel
+	{
+		NotEnforced,
+		ClientMustHaveMod,
+		EveryoneMustHaveMod,
+	}
+
+	public enum VersionStrictness
+	{
+		None,
+		Major,
+		Minor,
+		Patch,
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class NetworkCompatibility(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion) : Attribute { }
+}
