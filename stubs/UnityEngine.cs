@@ -20,7 +20,7 @@ public class Object
 		if (obj is Component component)
 			component.gameObject.m_components.Remove(component);
 		else if (obj is GameObject go)
-			go.m_components.ForEach(Destroy);
+			Array.ForEach(go.m_components.ToArray(), Destroy);
 	}
 }
 
