@@ -61,6 +61,8 @@ public static class World
 		AddItem("QueensJam", 10, ItemDrop.ItemData.ItemType.Consumable);
 		AddItem("DragonEgg", 1).m_questItem = true;
 		AddItem("Fish1", 1, ItemDrop.ItemData.ItemType.Fish);
+		AddItem("TrophyDeer", 20);
+		ObjectDB.instance.GetItemPrefab("TrophyDeer").GetComponent<ItemDrop>().m_autoDestroy = false;
 		AddRecipe("SwordBronze", 1, ("Bronze", 8, 4), ("Wood", 2, 0));
 		AddRecipe("ArrowWood", 20, ("Wood", 8, 0));
 		AddRecipe("BronzeNails", 10, ("Bronze", 1, 0));
@@ -133,6 +135,7 @@ public static class World
 		var drop = go.AddComponent<ItemDrop>();
 		drop.m_itemData = NewItem(name, amount);
 		drop.m_autoPickup = autoPickup;
+		drop.m_autoDestroy = drop.m_itemData.GetPrefabItemDrop().m_autoDestroy;
 		s_ground.Add(go);
 		Console.WriteLine($"On the ground: {name} x{amount}");
 		return drop;

@@ -215,7 +215,6 @@ public class Piece : MonoBehaviour
 		public ItemDrop m_resItem;
 		public int m_amount = 1;
 		public int m_amountPerLevel;
-		public bool m_recover = true;
 		public bool m_upgraderResource;
 
 		public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : m_amountPerLevel;

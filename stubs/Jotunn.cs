@@ -13,16 +13,11 @@ namespace Jotunn.Utils
 {
 	public enum CompatibilityLevel
 	{
-		NotEnforced,
 		ClientMustHaveMod,
-		EveryoneMustHaveMod,
 	}
 
 	public enum VersionStrictness
 	{
-		None,
-		Major,
-		Minor,
 		Patch,
 	}
 

@@ -80,8 +80,6 @@ public class Transform : Component
 	public Transform parent;
 }
 
-public class Behaviour : Component { }
-
 public class Coroutine
 {
 	internal MonoBehaviour m_owner;
@@ -104,7 +102,7 @@ public static class Time
 	public static float time;
 }
 
-public class MonoBehaviour : Behaviour
+public class MonoBehaviour : Component
 {
 	private static readonly List<Coroutine> s_running = new();
 
@@ -144,9 +142,9 @@ public class MonoBehaviour : Behaviour
 	}
 }
 
-public struct Vector3(float x, float y, float z)
+public struct Vector3
 {
-	public float x = x, y = y, z = z;
+	public float x, y, z;
 
 	public static float Distance(Vector3 a, Vector3 b) =>
 		MathF.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));

@@ -33,8 +33,8 @@ public class FireTests : Play
 	[Fact]
 	public void DestructionRuleGuardsTheWindow()
 	{
-		Assert.EndsWith("Refused: SwordBronze\nRefused: Bronze\nPut Wood x1 into bonfire\n",
-			Do("open bonfire", "put bonfire SwordBronze", "put bonfire Bronze", "put bonfire Wood"));
+		Assert.EndsWith("Refused: SwordBronze\nRefused: Bronze\nRefused: TrophyDeer\nPut Wood x1 into bonfire\n",
+			Do("open bonfire", "put bonfire SwordBronze", "put bonfire Bronze", "put bonfire TrophyDeer", "put bonfire Wood"));
 		Assert.Contains("Put SwordBronze", Do("close", "set Trash.Destruction Rule - In Fire=Everything", "open bonfire", "put bonfire SwordBronze"));
 
 		Do("close", "set Trash.Destruction Rule - In Fire=AdminOnly");

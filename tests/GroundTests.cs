@@ -30,6 +30,7 @@ public class GroundTests : Play
 	[InlineData("Everything", "SwordBronze", Destroyed)]
 	[InlineData("ProtectImportant", "Wood", Destroyed)]
 	[InlineData("ProtectImportant", "SwordBronze", "$msg_cantremovenow")]
+	[InlineData("ProtectImportant", "TrophyDeer", "$msg_cantremovenow")]
 	[InlineData("ProtectImportantAskOther", "Wood", "[Popup] $prompt_destroy? $item_wood")]
 	[InlineData("ProtectImportantAskOther", "Bronze", "$msg_cantremovenow")]
 	[InlineData("AskImportant", "Wood", Destroyed)]
