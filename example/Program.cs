@@ -163,10 +163,11 @@ public static class World
 		switch (args[0])
 		{
 			case "set":
-				var (name, value) = (rest.Split('=', 2)[0].Trim(), rest.Split('=', 2)[1].Trim());
+				var setting = rest.Split('=', 2);
+				var name = setting[0].Trim();
 				var entry = Zen.Lib.Config.Config.Entries.Find(e => $"{e.Definition.Section}.{e.Definition.Key}" == name)
 					?? throw new ArgumentException("Unknown setting: " + name);
-				entry.SetSerializedValue(value);
+				entry.SetSerializedValue(setting[1].Trim());
 				Console.WriteLine($"{name} = {entry.BoxedValue}");
 				break;
 			case "god":

@@ -225,8 +225,8 @@ namespace Zen.Lib.Config
 
 		/// <summary>"item:amount" entries as a piece's requirements; items the game lacks are left out.</summary>
 		public Piece.Requirement[] ToRequirements() => ToDictionary()
-			.Where(pair => GlobalStatic.TryGetPrefab<ItemDrop>(pair.Key, out _))
 			.Select(pair => new Piece.Requirement { m_resItem = GlobalStatic.GetPrefab<ItemDrop>(pair.Key), m_amount = int.Parse(pair.Value) })
+			.Where(requirement => requirement.m_resItem)
 			.ToArray();
 
 		public override string ToString() => string.Join(", ", this);
