@@ -52,7 +52,7 @@ internal static class DestroyInFire
 	private static bool Fireplace_Interact(Fireplace __instance, Humanoid user, bool hold, bool alt)
 	{
 		// Any check that fails, or a plain interact, leaves normal fuel handling untouched.
-		if (!IsDestroyInFireEnabled || !IsAllowedRule || !__instance.IsBurning() || !alt)
+		if (!IsDestroyInFireEnabled || !IsAllowedRule || !__instance.IsValidFire() || !__instance.IsBurning() || !alt)
 			return true;
 
 		// don't open fuel tab when using feature: from here on the original is skipped
@@ -60,8 +60,8 @@ internal static class DestroyInFire
 			// ignore when interacting with hold, but handle for alt, to not mess up normal mechanics
 			return false;
 
-		// The inventory comes from the component added in InitPrefabs, so a fire that was never
-		// set up logs a warning here.
+		// The inventory comes from the component added in InitPrefabs, so a listed fire that was
+		// never set up logs a warning here.
 		if (!VirtualInventory.TryRequestOpenFrom(__instance.gameObject))
 			Logging<Plugin>.Warning("Unable to request open: " + __instance.name + " is the VirtualInventory missing?");
 		return false;

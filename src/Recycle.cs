@@ -9,6 +9,8 @@ namespace ZenRecycle;
 
 internal static class Recycle
 {
+    private static readonly System.Random SharedRandom = new();
+
     /// <summary>
     /// Picks the recipe for this item with the smallest output amount, so the per-item share of
     /// ingredients is the largest; yields null and false when no recipe makes the item.
@@ -25,7 +27,7 @@ internal static class Recycle
     public static List<ItemDrop.ItemData> Process(Inventory inventory)
     {
         Logging<Plugin>.Info($"Processing {inventory.NrOfItems()} items in {inventory.GetName()}");
-        System.Random randomInt = new();
+        System.Random randomInt = SharedRandom;
         List<ItemDrop.ItemData> result = new();
 
         foreach ( ItemDrop.ItemData item in inventory.GetAllItems())
@@ -69,7 +71,7 @@ internal static class Recycle
 
         if (item.IsMelty())
         {
-            return new ItemDrop.ItemData[] { Melt(item) };
+            return new ItemDrop.ItemData[] { Melt(item) }.Where(itm => itm.m_stack > 0).ToArray();
         }
 
         ItemDrop.ItemData[] raws = TryGetRecipe(prefabName, out Recipe recipe) ? recipe.m_resources
@@ -180,7 +182,7 @@ internal static class Recycle
             split.Add((name, result));
         }
         
-        (string selectedName, float percent) = split[new System.Random().Next(split.Count)];
+        (string selectedName, float percent) = split[SharedRandom.Next(split.Count)];
         
         // Rounding can yield zero for small stacks and percents.
         return (selectedName, Mathf.RoundToInt(percent * stackSize));

@@ -19,7 +19,7 @@ public class FireTests : Play
 	{
 		Assert.Contains(AltHint, Do("hover fire_pit_iron"));
 		Assert.DoesNotContain(AltHint, Do("hover fire_pit"));
-		Assert.Contains("[Warning:ZenRecycle] Unable to request open: fire_pit", Do("open fire_pit"));
+		Assert.Contains("$msg_fireadding", Do("open fire_pit"));
 
 		Do("fuel bonfire 0");
 		Assert.DoesNotContain(AltHint, Do("hover bonfire"));

@@ -59,6 +59,12 @@ public class ObliteratorTests : Play
 		Assert.Contains("No extra slots available, truncating coal", run);
 		Assert.DoesNotContain("Coal", run);
 		Assert.Contains("[2,1] CopperOre x2", run);
+
+		// five Coal in stacks of two need three slots, and one is free
+		NewWorld();
+		Do("set Recycle.Items Required Per Use=");
+		ObjectDB.instance.GetItemPrefab("Coal").GetComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize = 2;
+		Assert.Contains("truncating coal", Press("Bronze 2", "Tin 2", "Iron 2", "Silver 2", "Gold 2"));
 	}
 
 	[Fact]

@@ -26,7 +26,7 @@ public class StartTests : Play
 
 		Do("set Trash.Destroy - In Fires=HEARTH, bonfire");
 		Assert.Contains("opened on hearth", Do("open hearth", "close"));
-		Assert.Contains("Unable to request open: fire_pit_iron", Do("open fire_pit_iron"));
+		Assert.Contains("$msg_fireadding", Do("open fire_pit_iron"));
 	}
 
 	[Fact]
