@@ -27,7 +27,6 @@ internal static class Recycle
     public static List<ItemDrop.ItemData> Process(Inventory inventory)
     {
         Logging<Plugin>.Info($"Processing {inventory.NrOfItems()} items in {inventory.GetName()}");
-        System.Random randomInt = SharedRandom;
         List<ItemDrop.ItemData> result = new();
 
         foreach ( ItemDrop.ItemData item in inventory.GetAllItems())
@@ -43,7 +42,7 @@ internal static class Recycle
                 {
                     // Only one of the reclaimed ingredients is kept, so a three-ingredient item
                     // returns one of the three.
-                    ItemDrop.ItemData material = disassembleResult[randomInt.Next(disassembleResult.Length)];
+                    ItemDrop.ItemData material = disassembleResult[SharedRandom.Next(disassembleResult.Length)];
                     // The material takes the source item's grid slot so it can be placed where the
                     // item was.
                     material.m_gridPos = item.m_gridPos;
@@ -161,16 +160,16 @@ internal static class Recycle
     /// Parses entries like "name%percent|name2" and picks one at random; an entry without a
     /// readable percent counts as 100 percent. Example: "A%50" with a stack of 10 gives A x5.
     /// </summary>
-    private static (string Name, int Amount) PreProcess(string material, int stackSize)
+    private static (string Name, int Amount) PreProcess(string materials, int stackSize)
     {
         List<(string name, float percent)> split = new();
-        foreach (string pieces in material.Trim().Split('|'))
+        foreach (string piece in materials.Trim().Split('|'))
         {
-            string[] materials = pieces.Split(new [] { '%' }, 2);
-            string name = materials[0].Trim();
+            string[] parts = piece.Split(new [] { '%' }, 2);
+            string name = parts[0].Trim();
 
             
-            if (materials.Length <= 1 || !float.TryParse(materials[1].Trim(), out float result))
+            if (parts.Length <= 1 || !float.TryParse(parts[1].Trim(), out float result))
             {
                 result = 1;
             }
