@@ -25,7 +25,7 @@ internal static class IncineratorPatch
 		// This overwrites the vanilla cost every time configs sync.
 		prefab.m_resources = Configs.CraftingRequirements.Value.ToRequirements();
 
-		if ((prefab.m_description).IsNullOrWhiteSpace())
+		if (prefab.m_description.IsNullOrWhiteSpace())
 			prefab.m_description = "$piece_incinerator_description";
 	}
 
